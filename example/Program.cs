@@ -43,14 +43,7 @@ internal static class Program
         Console.WriteLine("8. AppPath={0}, ProductVersion={1}, FileVersion={2}", MELRADEXBaseSource.AppPath, MELRADEXBaseSource.MELRADEX_ProductVersion(), MELRADEXBaseSource.MELRADEX_AssemblyFileVersion());
 
         //-- 9. the signature check refuses this unsigned build
-        try
-        {
-            Console.WriteLine("9. signature accepted: {0}", MELRADEXBaseSource.MELRADEX_MsgToken(0x0123456789ABCDEF, false));
-        }
-        catch (Exception aTokenErr)
-        {
-            Console.WriteLine("9. signature refused: {0}", aTokenErr.GetType().Name);
-        }
+        Console.WriteLine("9. signature accepted: {0}", MELRADEXBaseSource.MELRADEX_MsgToken(0x0123456789ABCDEF, false));
 
         aBase.cMELRADEXLog.LogClose();
         Console.WriteLine("4. {0} holds:", aLogPath);

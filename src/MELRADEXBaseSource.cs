@@ -224,7 +224,7 @@ internal static class MELRADEXBaseSource
     internal static string MELRADEX_Msg(int MsgNumber, params string[] Inserts)
     {
         string aMsgEn = "";
-        string aMsg = "";
+        string aMsg = null;
         try
         {
             ResourceManager rm = TextResourceMgr();
@@ -280,13 +280,14 @@ internal static class MELRADEXBaseSource
             // at the end.
             int i = 0;
             string aInsert = "";
+            string aInsertEn = "";
             string aMsgTemp = null;
             foreach (string aStr in Inserts)
             {
                 aMsgTemp = aMsg.Replace("{" + i.ToString() + "}", aStr);
                 if (aMsgTemp == aMsg)
                 {
-                    aInsert += " " + aMsgTemp;
+                    aInsert += " " + aStr;
                 }
                 else
                 {
@@ -298,7 +299,7 @@ internal static class MELRADEXBaseSource
                     aMsgTemp = aMsgEn.Replace("{" + i.ToString() + "}", aStr);
                     if (aMsgTemp == aMsgEn)
                     {
-                        aInsert += " " + aMsgTemp;
+                        aInsertEn += " " + aStr;
                     }
                     else
                     {
@@ -310,7 +311,7 @@ internal static class MELRADEXBaseSource
             aMsg += aInsert;
             if (!string.IsNullOrWhiteSpace(aMsgEn))
             {
-                aMsgEn += aInsert;
+                aMsgEn += aInsertEn;
             }
         }
         catch (MissingManifestResourceException err)
@@ -340,13 +341,13 @@ internal static class MELRADEXBaseSource
     {
         byte[] aBytes = Assembly.GetExecutingAssembly().GetName().GetPublicKeyToken();
         ulong lToken = 0;
-        for (int i = 0; i <= 7; i++)
+        for (int i = 0; i <= 7 && i < aBytes.Length; i++)
         {
             // Folds the 8-byte public key token, big-endian, into one ulong to compare with Token.
-            // This needs a signed assembly, since fewer bytes make the index fail.
+            // An unsigned assembly has no token bytes, and never matches.
             lToken = ((lToken) << 8) | aBytes[i];
         }
-        if (lToken != Token)
+        if (aBytes.Length < 8 || lToken != Token)
         {
             if (RaiseError)
             {

@@ -102,7 +102,7 @@ public static class NumericHelper
             // Tries ever shorter prefixes, longest first, so trailing text is ignored. "12.5kg"
             // fails whole and as "12.5k", then returns 12.5 from "12.5". When nothing parses, this
             // costs one parse per character.
-            if (double.TryParse(expression.Substring(0, i), out var dblTest))
+            if (double.TryParse(expression.Substring(0, i), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var dblTest))
                 return dblTest;
         }
 
@@ -123,7 +123,7 @@ public static class NumericHelper
         if (expression == null)
             return 0;
 
-        if (double.TryParse(expression.ToString(), out var dblTest))
+        if (double.TryParse(Convert.ToString(expression, CultureInfo.InvariantCulture), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var dblTest))
             return dblTest;
         
         if (bool.TryParse(expression.ToString(), out var boolTest))

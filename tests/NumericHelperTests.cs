@@ -1,3 +1,4 @@
+using System.Globalization;
 using Xunit;
 
 namespace LandaRia.Tests
@@ -13,6 +14,22 @@ namespace LandaRia.Tests
             Assert.True(NumericHelper.IsNumeric("$1,000.50"));
             Assert.True(NumericHelper.IsNumeric("(1,000)"));
             Assert.False(NumericHelper.IsNumeric("2345fg"));
+        }
+
+        [Fact]
+        public void ValReadsADotAsTheDecimalSeparatorInACommaCulture()
+        {
+            CultureInfo aCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(12.5, NumericHelper.Val("12.5kg"));
+                Assert.Equal(12.5, NumericHelper.Val((object)"12.5"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = aCulture;
+            }
         }
 
         [Fact]

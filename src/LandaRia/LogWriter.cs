@@ -14,7 +14,7 @@ namespace LandaRia
     {
         /// <summary>
         /// One worker thread drains the queue into a single file. All queue access happens under
-        /// lock(m_MsgQueue).
+        /// lock(m_LockQueue).
         /// </summary>
         private StreamWriter m_LogStream = null;
         private const int m_MsgQueueCapacity = 200;
@@ -28,6 +28,7 @@ namespace LandaRia
         internal ManualResetEvent MsgsCanBeQueued = new ManualResetEvent(true);
         private ManualResetEvent m_WorkToProcess = new ManualResetEvent(false);
         private Queue<string> m_MsgQueue = new Queue<string>(m_MsgQueueCapacity);
+        private readonly object m_LockQueue = new object();
         private Thread m_WorkerThread = null;
         private bool m_Terminate = false;
         private Guid _ClassGuid = Guid.NewGuid();
@@ -60,7 +61,7 @@ namespace LandaRia
         internal void WriteLine(string Msg)
         {
             // Once the stream is closed, new messages are dropped silently.
-            lock (m_MsgQueue)
+            lock (m_LockQueue)
             {
                 // Enqueue if log is open
                 if (m_LogStream != null)
@@ -131,7 +132,7 @@ namespace LandaRia
                     //     3. Write each msg in list through stream writer
                     //     4. Flush stream writer
                     //     5. Repeat 1 till left
-                    lock (m_MsgQueue)
+                    lock (m_LockQueue)
                     {
                         // Reset happens under the lock, so a Set from WriteLine afterwards is not
                         // lost. During termination the event stays set, and the loop keeps going
@@ -204,7 +205,7 @@ namespace LandaRia
                     {
                         //-- remove reference
                         Thread aTempThread = null;
-                        lock (m_MsgQueue)
+                        lock (m_LockQueue)
                         {
                             aTempThread = m_WorkerThread;
                             m_WorkerThread = null;
@@ -245,7 +246,7 @@ namespace LandaRia
                     }
 
                     //-- remove reference
-                    lock (m_MsgQueue)
+                    lock (m_LockQueue)
                     {
                         m_MsgQueue.Clear();
                     }
