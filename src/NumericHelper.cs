@@ -18,9 +18,6 @@ public static class NumericHelper
         if (expression == null)
             return false;
 
-        double dblTest;
-        bool boolTest;
-
         string expr = expression as string;
 
         if (expr != null)
@@ -29,7 +26,7 @@ public static class NumericHelper
 
             // NumberStyles.Any allows thousands separators, currency symbols, exponents and
             // parentheses, so "(1,000)" counts as numeric.
-            if (double.TryParse(expr, NumberStyles.Any, provider, out dblTest))
+            if (double.TryParse(expr, NumberStyles.Any, provider, out _))
                 return true;
 
             if (expr.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
@@ -51,13 +48,13 @@ public static class NumericHelper
         {
             //
             //  test number (0 or 247 or 10.5)
-            if (double.TryParse(expression.ToString(), out dblTest)) 
+            if (double.TryParse(expression.ToString(), out _)) 
                 return true;
         }
 
         // "True" or "False" in any case also counts as numeric, matching Val returning -1 or 0 for
         // them.
-        if (Boolean.TryParse(expression.ToString(), out boolTest))
+        if (Boolean.TryParse(expression.ToString(), out _))
             return true;
 
         return false;
@@ -83,7 +80,7 @@ public static class NumericHelper
             //
             // test hex number (0x9de20a good 0x103.40 bad)
             if (Int64.TryParse(expression.Substring("0x".Length), NumberStyles.AllowHexSpecifier, provider, out var lintTest))
-                return (double)lintTest;
+                return lintTest;
         }
         else if (expression.StartsWith("&H", StringComparison.OrdinalIgnoreCase))
         {
@@ -91,7 +88,7 @@ public static class NumericHelper
             //
             //  test VBx hex number (&H9de20a good &H103.40 bad)
             if (Int64.TryParse(expression.Substring("&H".Length), NumberStyles.AllowHexSpecifier, provider, out var lintTest))
-                return (double)lintTest;
+                return lintTest;
         }
 
 
