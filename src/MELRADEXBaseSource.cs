@@ -108,7 +108,7 @@ internal static class MELRADEXBaseSource
         {
             // Reading this runs the resource search on first use and turns messages off when no
             // resources exist.
-            if ((TextResourceMgr()) == null) m_MELRADEX_MsgEnabled = false;
+            if (TextResourceMgr() == null) m_MELRADEX_MsgEnabled = false;
             return m_MELRADEX_MsgEnabled;
         }
 
